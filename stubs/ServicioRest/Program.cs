@@ -67,7 +67,7 @@ namespace Soltavel.ServicioRest
             servicio.MapGet("/api/Documentos/{hash}", (HttpRequest request, string hash) =>
                 Autorizado(request, tokens, rfc =>
                 {
-                    Cfdi cfdi = Leer(carpeta, rfc).FirstOrDefault(c => Guid.TryParse(hash, out Guid uuid) && c.UUID == uuid);
+                    Cfdi cfdi = Guid.TryParse(hash, out Guid uuid) ? Leer(carpeta, rfc).FirstOrDefault(c => c.UUID == uuid) : null;
                     return cfdi == null
                         ? Falla(404, "FallaValidacion", 301, "No existe el cfdi " + hash, "Use un UUID de la lista de documentos")
                         : Results.File(Path.GetFullPath(cfdi.Archivo), "application/xml; charset=utf-8");
