@@ -154,11 +154,24 @@ namespace Soltavel.RestAPI
         /// </summary>
         private Exception ControlException(WebException ex)
         {
-            string response = StreamToString(ex.Response.GetResponseStream());
-            Error errorDetalle = JsonConvert.DeserializeObject<Error>(response);
+            string response;
+            // The error response and its stream are released once the body is read.
+            using (WebResponse respuesta = ex.Response)
+            {
+                response = StreamToString(respuesta.GetResponseStream());
+            }
+            Error errorDetalle = null;
+            try
+            {
+                errorDetalle = JsonConvert.DeserializeObject<Error>(response);
+            }
+            catch (JsonException)
+            {
+            }
             // The class name is resolved against the Exceptions namespace. An unknown or empty
-            // name gives null and falls through to the generic FallaAplicacion at the end.
-            Type tipo = Type.GetType(typeof(Exceptions.FallaAplicacion).Namespace + '.' + errorDetalle.error);
+            // name, or a body that is empty or isn't JSON, gives null and falls through to the
+            // generic FallaAplicacion at the end.
+            Type tipo = errorDetalle == null ? null : Type.GetType(typeof(Exceptions.FallaAplicacion).Namespace + '.' + errorDetalle.error);
             if (tipo == typeof(Exceptions.FallaAplicacion))
                 return new Exceptions.FallaAplicacion(errorDetalle.error_description, errorDetalle.error_code);
             if (tipo == typeof(Exceptions.FallaSesion))
@@ -172,8 +185,10 @@ namespace Soltavel.RestAPI
 
         private string StreamToString(Stream stream)
         {
-            StreamReader reader = new StreamReader(stream, Encoding.UTF8);
-            return reader.ReadToEnd();
+            using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
+            {
+                return reader.ReadToEnd();
+            }
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Soltavel.RestAPI.Exceptions;
 using Soltavel.RestAPI.Models;
 using Soltavel.ServicioRest;
@@ -105,6 +106,27 @@ namespace Soltavel.RestAPI.Tests
             File.WriteAllText(Path.Combine(carpeta, "roto.xml"), "<cfdi:Comprobante");
             var aplicacion = Assert.Throws<FallaAplicacion>(() => api.GetDocumentos(token));
             Assert.NotEqual(0, aplicacion.Codigo);
+        }
+
+        [Fact]
+        public void ErrorSinCuerpoJson_DaFallaAplicacion()
+        {
+            // Una dirección sin el servicio da 404 con el cuerpo vacío.
+            Assert.Throws<FallaAplicacion>(() => new RestApi(new Uri(servicio.Urls.First() + "/otro")).GetToken(RFC, "INTEGRADOR"));
+
+            int puerto = PuertoLibre();
+            WebApplication html = WebApplication.Create();
+            html.Urls.Add($"http://127.0.0.1:{puerto}");
+            html.MapPost("/servicio/Token", () => Results.Content("<html><body>Bad Gateway</body></html>", "text/html", statusCode: 502));
+            html.StartAsync().GetAwaiter().GetResult();
+            try
+            {
+                Assert.Throws<FallaAplicacion>(() => new RestApi(new Uri($"http://127.0.0.1:{puerto}/servicio")).GetToken(RFC, "INTEGRADOR"));
+            }
+            finally
+            {
+                html.StopAsync().GetAwaiter().GetResult();
+            }
         }
 
         [Fact]
