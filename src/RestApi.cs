@@ -15,7 +15,7 @@ namespace Soltavel.RestAPI
         /// <summary>
         /// Sent as the grant_type form field when requesting a token.
         /// </summary>
-        private const string GRAND_TYPE = @"authorization_token";
+        private const string GRANT_TYPE = @"authorization_token";
 
         private const string ACTION_DOCUMENTOS = @"/api/Documentos";
         private const string ACTION_CERTIFICADOS_CLAVE = @"/api/Certificados/Clave";
@@ -39,7 +39,7 @@ namespace Soltavel.RestAPI
             values.Add("rfc", rfc);
             values.Add("integrador", integrador);
             // The service identifies the caller by rfc and integrador. No password is sent.
-            values.Add("grant_type", GRAND_TYPE);
+            values.Add("grant_type", GRANT_TYPE);
 
             using (WebClient wc = new WebClient())
             {
