@@ -80,8 +80,7 @@ namespace Soltavel.RestAPI
                     // abc123".
                     wc.Headers[HttpRequestHeader.Authorization] = token.token_type + " " + token.access_token;
                     string response = wc.DownloadString(baseAddress + ACTION_DOCUMENTOS);
-                    List<DocumentoInfo> documentos = JsonConvert.DeserializeObject<List<DocumentoInfo>>(response);
-                    return documentos;
+                    return JsonConvert.DeserializeObject<List<DocumentoInfo>>(response);
                 }
                 catch (WebException e)
                 {
@@ -132,8 +131,7 @@ namespace Soltavel.RestAPI
                     wc.Headers[HttpRequestHeader.Authorization] = token.token_type + " " + token.access_token;
                     // The hash is appended to the path as given. The raw body is returned without
                     // being deserialized.
-                    string response = wc.DownloadString(baseAddress + ACTION_DOCUMENTOS + '/' + hash);
-                    return response;
+                    return wc.DownloadString(baseAddress + ACTION_DOCUMENTOS + '/' + hash);
                 }
                 catch (WebException e)
                 {
